@@ -17,6 +17,17 @@ public class Ball
 		public Vector3 _pos;
 		public Vector3 _dir;
 
+	public void Init( Device device)
+	{
+		_mesh = new D3DMesh();
+		_mesh.LoadMesh("data/ball.mesh");
+		_mesh.CreateD3DBuffer( device, 0x333333);
+		_pos = new Vector3( 0, 0, 0);
+		// The serve is slanted: with no Y speed a paddle that stays still returns every ball. It
+		// is slower than the paddles' top speed of 7.2 a frame.
+		_dir = new Vector3( 4, 2, 0);
+	}
+
 	public void Update( Point screen, Game game)
 	{
 		_pos += _dir;

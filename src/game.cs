@@ -54,6 +54,22 @@ public class GraphicsClass : GraphicsSample
 	public Scene.EffectFlag _effect_flag;
 	public Scene.EffectGlow _glow;
 
+	public GraphicsClass()
+	{
+		drawingFont = new D3DXFont( "Arial", FontStyle.Bold);
+		input = new InputClass( this);
+	}
+
+	[STAThread]
+	public static void Main()
+	{
+		using( GraphicsClass d3dApp = new GraphicsClass())
+		{
+			d3dApp.CreateGraphicsSample();
+			d3dApp.Run();
+		}
+	}
+
 
 	/// <summary>
 	/// Render the MyScene.

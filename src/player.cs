@@ -59,6 +59,7 @@ public class Player
 			// A quarter turn about Z, opposite to the computer's.
 			_mesh._matrix  = Matrix.RotationZ( (float)(Math.PI/2));
 			_mesh._matrix *= Matrix.Translation( _pos);
+			_old = screen;
 		}
 
 	public void Render( Device device, Game game)

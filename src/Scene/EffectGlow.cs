@@ -26,6 +26,74 @@ namespace Scene
 		protected float _texel_width;
 		protected float _texel_height;
 		private Matrix[] _full_coverage_matrix = null;
+
+		// Takes the position through c0-c3 and writes the four taps' coordinates, v1 plus c4-c7.
+		private const string _vertex_shader_text =
+			"vs_1_1\n" +
+			"dcl_position v0\n" +
+			"dcl_texcoord v1\n" +
+			"m4x4 oPos, v0, c0\n" +
+			"add oT0, v1, c4\n" +
+			"add oT1, v1, c5\n" +
+			"add oT2, v1, c6\n" +
+			"add oT3, v1, c7\n";
+		// Sums the four stages, weighted by c0-c3.
+		private const string _pixel_shader_text =
+			"ps_1_1\n" +
+			"tex t0\n" +
+			"tex t1\n" +
+			"tex t2\n" +
+			"tex t3\n" +
+			"mul r0, t0, c0\n" +
+			"mad r0, t1, c1, r0\n" +
+			"mad r0, t2, c2, r0\n" +
+			"mad r0, t3, c3, r0\n";
+
+		public EffectGlow( Device device , int type )
+		{
+			try
+			{
+				Destroy();
+				_gaussian_blur = new GaussianBlur();
+				_gaussian_blur.SetFlareLook( type );
+				int size = _gaussian_blur._texture_size;
+				_glow_surface_1 = new Texture( device , size , size , 1 , Usage.RenderTarget , Format.A8R8G8B8 , Pool.Default );
+				_glow_surface_2 = new Texture( device , size , size , 1 , Usage.RenderTarget , Format.A8R8G8B8 , Pool.Default );
+				_glow_depth = device.CreateDepthStencilSurface( size , size , DepthFormat.D16 , MultiSampleType.None , 0 , true );
+				_texel_width = 1.0f/size;
+				_texel_height = 1.0f/size;
+				CreateShaderDeclaration( device );
+				_glow_vertex_shader = new VertexShader( device , ShaderLoader.FromString( _vertex_shader_text , null , ShaderFlags.None ) );
+				_glow_pixel_shader = new PixelShader( device , ShaderLoader.FromString( _pixel_shader_text , null , ShaderFlags.None ) );
+
+				// The full-screen quad in clip space, wound against the clockwise culling that
+				// RenderGlow sets.
+				_quad = new VertexBuffer( typeof(CustomVertex.PositionTextured) , 6 , device ,
+					Usage.WriteOnly , CustomVertex.PositionTextured.Format , Pool.Default );
+				CustomVertex.PositionTextured[] quad = (CustomVertex.PositionTextured[])_quad.Lock( 0 , LockFlags.None );
+				quad[0] = new CustomVertex.PositionTextured( -1 , 1 , 0.5f , 0 , 0 );
+				quad[1] = new CustomVertex.PositionTextured( -1 , -1 , 0.5f , 0 , 1 );
+				quad[2] = new CustomVertex.PositionTextured( 1 , 1 , 0.5f , 1 , 0 );
+				quad[3] = quad[2];
+				quad[4] = quad[1];
+				quad[5] = new CustomVertex.PositionTextured( 1 , -1 , 0.5f , 1 , 1 );
+				_quad.Unlock();
+				_full_coverage_matrix = new Matrix[] { Matrix.Identity };
+
+				_mapping = new Vector4[4];
+				for( int k=0 ; k<4 ; k++ )
+					_mapping[k] = new Vector4( _texel_width*.5f , _texel_height*.5f , 0 , 0 );
+				pix_mult = new float[16];
+				mapping = new Vector4[4];
+				_render_ok = true;
+			}
+			catch( System.Exception e )
+			{
+				MessageBox.Show( e.Message , "Error in EffectGlow::EffectGlow" );
+				Destroy();
+			}
+		}
+
 		public void CreateShaderDeclaration( Device d3d_device ) 
 		{
 			// Each vertex is 12 bytes of position followed by a float3 texture coordinate at

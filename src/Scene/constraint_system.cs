@@ -67,6 +67,18 @@ namespace Scene
 		public Vector3						_normal;
 
 		/// <summary>
+		/// Point i is vertex i, with room for num_constraint links.
+		/// </summary>
+		public ConstraintSystem( int num_constrained_point, int num_constraint)
+		{
+			_num_constrained_point = num_constrained_point;
+			_constrained_point = new ConstrainedPoint[ num_constrained_point];
+			for( int i = 0; i < num_constrained_point; i ++)
+				_constrained_point[ i] = new ConstrainedPoint( i, num_constraint);
+			_old_pos = new CustomVertex.PositionNormalTextured[ num_constrained_point];
+		}
+
+		/// <summary>
 		/// One Verlet step, then one relaxation pass, done in place on the locked buffer. The first
 		/// loop indexes by counter and the second by _vertex_index, so point i is taken to be
 		/// vertex i. _old_pos needs at least _num_constrained_point entries.

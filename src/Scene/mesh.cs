@@ -130,6 +130,23 @@ namespace Scene
 			return true;
 		}
 
+		/// <summary>
+		/// Each vertex normal is the normalised sum of the unnormalised normals of the faces that
+		/// use the vertex.
+		/// </summary>
+		protected void ComputeNormals()
+		{
+			_normals = new Vector3[ _vertices.Length];
+			for( int i = 0; i < _faces.Length; i += 3)
+			{
+				Vector3 normal = Normal( i, false);
+				for( int j = 0; j < 3; j ++)
+					_normals[ _faces[ i + j]] += normal;
+			}
+			for( int p = 0; p < _normals.Length; p ++)
+				_normals[ p] = Vector3.Normalize( _normals[ p]);
+		}
+
         // Display the mesh.
         // World Transformation must be updated.
 	public void DisplayStencil( Device device)
