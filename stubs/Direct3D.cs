@@ -12,12 +12,12 @@ using System.Windows.Forms;
 
 namespace Microsoft.DirectX.Direct3D
 {
-	public enum DeviceType { Hardware, Reference }
-	[Flags] public enum CreateFlags { SoftwareVertexProcessing = 0x20, HardwareVertexProcessing = 0x40 }
+	public enum DeviceType { Hardware = 1 }
+	[Flags] public enum CreateFlags { SoftwareVertexProcessing = 0x20 }
 	public enum SwapEffect { Discard = 1 }
 	[Flags] public enum ClearFlags { Target = 1, ZBuffer = 2 }
 	public enum PrimitiveType { LineList = 2, TriangleList = 4 }
-	public enum Cull { None = 1, Clockwise, CounterClockwise }
+	public enum Cull { Clockwise = 2, CounterClockwise = 3 }
 	public enum Blend { One = 2 }
 	public enum TextureOperation { Disable = 1, Modulate = 4, Add = 7 }
 	public enum TextureArgument { TextureColor = 2 }
@@ -163,13 +163,8 @@ namespace Microsoft.DirectX.Direct3D
 	public class Texture : BaseTexture
 	{
 		private Surface _surface = new Surface();
-		public int Width, Height;
 
-		public Texture( Device device, int width, int height, int num_levels, Usage usage, Format format, Pool pool)
-		{
-			Width = width;
-			Height = height;
-		}
+		public Texture( Device device, int width, int height, int num_levels, Usage usage, Format format, Pool pool) {}
 
 		public Surface GetSurfaceLevel( int level) { return _surface; }
 	}
