@@ -15,7 +15,7 @@ public class Game
 	public Ball _ball;
 	public Player _player;
 	public Computer _computer;
-	public Score _score;
+	public Score _score = new Score();
 
 	public bool _end = false;
 	/// <summary>
@@ -25,7 +25,6 @@ public class Game
 
 	public void Init( Device device)
 	{
-		_score = new Score();
 		_score.Init( device);
 		_player = new Player();
 		_player.Init( device);
@@ -157,8 +156,8 @@ public class GraphicsClass : GraphicsSample
 
 	//Game
 		_game = new Game();
-		// RestoreDeviceObjects calls Game.Init again, which creates a new Score, so a device
-		// restore sets both scores back to zero.
+		// RestoreDeviceObjects calls Game.Init again: the ball and paddles are made anew, and the
+		// Score rebuilds its digits but keeps both counts.
 		_game.Init( device);
 
 		// Init the glow object
@@ -191,6 +190,8 @@ public class GraphicsClass : GraphicsSample
 		_game.Init( device);
 
 		// Init the glow object
+		_glow.Destroy();
+		_effect_flag.Destroy();
 		_glow = new Scene.EffectGlow( device, 1);
 		_effect_flag = new Scene.EffectFlag( device, "data/flag.bmp", 10, 10);
 	}

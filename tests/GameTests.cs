@@ -93,7 +93,7 @@ public class GameTests
 			Assert.NotSame( glow, window._glow);
 			Assert.True( window._glow._render_ok);
 			Assert.NotSame( flag, window._effect_flag);
-			Assert.Equal( 0, window.Game._score._player1);
+			Assert.Equal( 3, window.Game._score._player1);
 			window.Frame();
 		}
 	}

@@ -43,6 +43,7 @@ namespace Scene
                 // CreateFlagBuffer has already shown the error.
                 if( !CreateFlagBuffer( device , size_x , size_y ) )
                     return;
+				_render_ok = true;
 			}
 			catch( Exception e )
 			{
@@ -255,6 +256,7 @@ namespace Scene
 
 		public void Display( Device device )
 		{
+			if( !_render_ok ) return;
             // The simulation runs on every draw, so the motion depends on how often Display is
             // called.
             _constraint_system.Update( _vb_flag );

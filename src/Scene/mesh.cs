@@ -124,8 +124,9 @@ namespace Scene
 			}
 			catch( Exception exception)
 			{
-				// A read error is shown in a message box, and the method still returns true.
+				// A read error is shown in a message box, and the method returns false.
 				MessageBox.Show( exception.Message);
+				return false;
 			}
 			return true;
 		}
@@ -153,7 +154,7 @@ namespace Scene
 	{
 		device.SetStreamSource( 0, _vb, 0, DXHelp.GetTypeSize(typeof(CustomVertex.PositionNormalTextured)));
 		device.VertexFormat = CustomVertex.PositionNormalTextured.Format;
-		device.DrawPrimitives( PrimitiveType.TriangleList, 0, _faces.Length);
+		device.DrawPrimitives( PrimitiveType.TriangleList, 0, _faces.Length/3);
 	}
 
         // Display the mesh.
@@ -174,7 +175,7 @@ namespace Scene
 		DisplayEdge( device);
 		device.SetStreamSource( 0, _vb, 0, DXHelp.GetTypeSize(typeof(CustomVertex.PositionNormalTextured)));
 		device.VertexFormat = CustomVertex.PositionNormalTextured.Format;
-		device.DrawPrimitives( PrimitiveType.TriangleList, 0, _faces.Length);
+		device.DrawPrimitives( PrimitiveType.TriangleList, 0, _faces.Length/3);
 	}
 
 	public void CreateD3DBuffer( Microsoft.DirectX.Direct3D.Device device, int color)
