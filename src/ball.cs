@@ -81,7 +81,7 @@ public class Ball
 			game._ball._pos.X= 0;
 			game._ball._pos.Y = 0;
 			game._ball._dir.X = -game._ball._dir.X;
-			game._point = 10;
+			game._point = Game.wait_after_point;
 		}
 
 		if(_pos.X <= -280)
@@ -90,7 +90,7 @@ public class Ball
 			game._ball._pos.X= 0;
 			game._ball._pos.Y = 0;
 			game._ball._dir.X = -game._ball._dir.X;
-			game._point = 10;
+			game._point = Game.wait_after_point;
 		}	
 
 		// Five ends the match; the score meshes only cover 0 to 5.

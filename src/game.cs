@@ -21,7 +21,7 @@ public class Game
 	/// <summary>
 	/// Frames left in the pause after a point. It starts at 10, so a match also opens with a pause.
 	/// </summary>
-	public int _point = 10;
+	public int _point = wait_after_point;
 
 	public void Init( Device device)
 	{
