@@ -35,9 +35,9 @@ public class Computer
 		{
 			// Normalizing keeps only the direction to the ball, so acceleration is always 0.8 per
 			// frame. With 0.9 friction the speed settles near 0.72 / 0.1 = 7.2.
-			Vector3 alpha = new Vector3( 0, game._ball._pos.Y - _pos.Y, 0);
-			alpha.Normalize();
-			_velocity += new Vector3( 0, alpha.Y * 0.8f, 0);
+			Vector3 direction = new Vector3( 0, game._ball._pos.Y - _pos.Y, 0);
+			direction.Normalize();
+			_velocity += new Vector3( 0, direction.Y * 0.8f, 0);
 
 			// friction
 			_velocity *= 0.90f;

@@ -249,9 +249,9 @@ namespace Scene
         }
 
 		public Microsoft.DirectX.Direct3D.Texture _current_texture;
-		public void SetCurrentTexture( Microsoft.DirectX.Direct3D.Texture sshot )
+		public void SetCurrentTexture( Microsoft.DirectX.Direct3D.Texture texture )
 		{
-			_current_texture = sshot;
+			_current_texture = texture;
 		}
 
 		public void Display( Device device )

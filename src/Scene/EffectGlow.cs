@@ -202,7 +202,7 @@ namespace Scene
 			device.SetTexture( 1 , _glow_surface_1 );
 			device.SetTexture( 2 , _glow_surface_1 );
 			device.SetTexture( 3 , _glow_surface_1 );
-			float duu1,dvv1;
+			float offset_u,offset_v;
 			// The half-texel offset aligns texels with pixels under Direct3D's sampling rules.
 			float base_u = _texel_width*.5f;
 			float base_v = _texel_height*.5f;
@@ -221,10 +221,10 @@ namespace Scene
 					pix_mult[k*4+1] = c;
 					pix_mult[k*4+2] = c;
 					pix_mult[k*4+3] = c;
-					duu1 = _texel_width * _gaussian_blur._elements[j+k].du;
-					dvv1 = _texel_height * _gaussian_blur._elements[j+k].dv;
-					mapping[k].X = base_u + duu1;
-					mapping[k].Y = base_v + dvv1;
+					offset_u = _texel_width * _gaussian_blur._elements[j+k].du;
+					offset_v = _texel_height * _gaussian_blur._elements[j+k].dv;
+					mapping[k].X = base_u + offset_u;
+					mapping[k].Y = base_v + offset_v;
 					mapping[k].Z = 0;
 					mapping[k].W = 0;
 				}
@@ -256,10 +256,10 @@ namespace Scene
 					pix_mult[k*4+2] = c;
 					pix_mult[k*4+3] = c;
 					// du and dv are swapped here, which makes this pass step vertically.
-					duu1 = _texel_width * _gaussian_blur._elements[j+k].dv;
-					dvv1 = _texel_height * _gaussian_blur._elements[j+k].du;
-					mapping[k].X = base_u + duu1;
-					mapping[k].Y = base_v + dvv1;
+					offset_u = _texel_width * _gaussian_blur._elements[j+k].dv;
+					offset_v = _texel_height * _gaussian_blur._elements[j+k].du;
+					mapping[k].X = base_u + offset_u;
+					mapping[k].Y = base_v + offset_v;
 					mapping[k].Z = 0;
 					mapping[k].W = 0;
 				}

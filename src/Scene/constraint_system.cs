@@ -88,28 +88,28 @@ namespace Scene
 			
 			// cos keeps this in -1..1, so moved points swing Z between 30 and 70, with a period of
 			// about 63 calls.
-			float angle = (float)Math.Cos( _angle_floating);
+			float wave = (float)Math.Cos( _angle_floating);
 			_angle_floating += 0.1f;
 			
 			CustomVertex.PositionNormalTextured[] mesh = (CustomVertex.PositionNormalTextured[]) vb.Lock( 0, LockFlags.None);
 			
 			//**** algo Physics
-			for( int	_constrained = 0; _constrained < _num_constrained_point; _constrained ++)
+			for( int	p = 0; p < _num_constrained_point; p ++)
 			{
-				if( _constrained_point[ _constrained]._linked == true)
+				if( _constrained_point[ p]._linked == true)
 					continue;
 				// x + 0.99 * (x - old) + force * 0.0009. For example, x = 10 and old = 9 give
 				// 10.99 with no force.
-				float x = 1.99f * mesh[ _constrained].X - 0.99f * _old_pos[ _constrained].X + _force.X * 0.0009f;
-				float y = 1.99f * mesh[ _constrained].Y - 0.99f * _old_pos[ _constrained].Y + _force.Y * 0.0009f;
-				float z = 1.99f * mesh[ _constrained].Z - 0.99f * _old_pos[ _constrained].Z + _force.Z * 0.0009f;
-				_old_pos[ _constrained] = mesh[ _constrained];
-				mesh[ _constrained].X = x;
-				mesh[ _constrained].Y = y;
-				mesh[ _constrained].Z = z;
+				float x = 1.99f * mesh[ p].X - 0.99f * _old_pos[ p].X + _force.X * 0.0009f;
+				float y = 1.99f * mesh[ p].Y - 0.99f * _old_pos[ p].Y + _force.Y * 0.0009f;
+				float z = 1.99f * mesh[ p].Z - 0.99f * _old_pos[ p].Z + _force.Z * 0.0009f;
+				_old_pos[ p] = mesh[ p];
+				mesh[ p].X = x;
+				mesh[ p].Y = y;
+				mesh[ p].Z = z;
 				
-				if( _constrained_point[ _constrained]._moved == true)
-					mesh[ _constrained].Z = 50+angle*20;
+				if( _constrained_point[ p]._moved == true)
+					mesh[ p].Z = 50+wave*20;
 			}
 			
 			//***** Algo Contrainte
