@@ -127,7 +127,7 @@ namespace Scene
 						);
 					_constraint_system._constrained_point[k]._moved = ( j == (size_x)/2 );
 					_constraint_system._constrained_point[k]._gravity_factor = 
-						((float)i)/((float)size_y);
+						(float)i/size_y;
 					// Each point links only to its right and lower neighbours, so every link is
 					// stored once, which is why ConstraintSystem is built with 2 constraints per
 					// point.

@@ -100,9 +100,9 @@ namespace Scene
 			// offset 12.
 			VertexElement[] ve = new VertexElement[] 
 			{
-				new VertexElement(0, (short)0, DeclarationType.Float3,
+				new VertexElement(0, 0, DeclarationType.Float3,
 				DeclarationMethod.Default, DeclarationUsage.Position, 0),
-				new VertexElement(0, (short)12, DeclarationType.Float3,
+				new VertexElement(0, 12, DeclarationType.Float3,
 				DeclarationMethod.Default, DeclarationUsage.TextureCoordinate, 0),
 
 				VertexElement.VertexDeclarationEnd
